@@ -1,0 +1,10 @@
+using System;
+
+namespace Tvsu.Engine
+{
+    public class RestartNeededException : Exception { }
+
+    public class UserCancelException : Exception { }
+
+    public class NotEnoughDiskSpace : Exception { }
+}

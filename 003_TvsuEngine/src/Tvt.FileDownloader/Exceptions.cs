@@ -1,0 +1,11 @@
+using System;
+
+namespace Tvt.FileDownloader
+{
+    public class DownloadException : Exception
+    {
+        public DownloadException(string message) : base(message) { }
+    }
+
+    public class PackageContentServerProtocolException : Exception { }
+}
