@@ -223,9 +223,9 @@ namespace Tvsukernel.Dialogs
 				
 			Hide();
 			// This runs after Hide, so ShowDialog has not returned yet and the caller reads the
-			// updated choice. In prompt mode the checkbox is hidden but still read, so it stays
-			// unchecked unless set elsewhere.
-			choice = cb_acceptAlways.IsChecked.Value ? Choice.NEVERSHOW : Choice.DONOTSEND;
+			// updated choice. OK sends the information; with the box checked the screen is also
+			// never shown again. In prompt mode the box is hidden and stays unchecked.
+			choice = cb_acceptAlways.IsChecked.Value ? Choice.NEVERSHOW : Choice.SEND;
 		}
 
 

@@ -1,5 +1,4 @@
 using Tvsu.Beans;
-using Tvsu.Helpers;
 using Tvsu.Util.Log;
 
 namespace Tvsukernel.Logic
