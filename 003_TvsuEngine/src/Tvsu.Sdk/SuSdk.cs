@@ -85,8 +85,7 @@ namespace Tvsu.Sdk
                     || u.Status == UpdateStatus.NOTSUPPORTED);
                 foreach (Package package in packages)
                 {
-                    if (package.MachineTypes == null || machineType.Length == 0
-                        || !package.MachineTypes.Any(m => string.Equals(m, machineType, StringComparison.OrdinalIgnoreCase)))
+                    if (package.MachineTypes == null || !package.MachineTypes.Any(m => string.Equals(m, machineType, StringComparison.OrdinalIgnoreCase)))
                     {
                         continue;
                     }

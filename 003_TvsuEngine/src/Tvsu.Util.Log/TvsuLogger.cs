@@ -73,7 +73,7 @@ namespace Tvsu.Util.Log
                     stream.Write(bytes, 0, bytes.Length);
                     stream.Flush();
                 }
-                catch (IOException)
+                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
                 {
                     // A log line that cannot be written is dropped; logging never stops the program.
                 }
