@@ -5,7 +5,6 @@ using System.Management;
 using Tvsu.Beans;
 using Tvsu.Environment;
 using Tvsu.Util.Log;
-using Tvt.Util;
 
 namespace Tvsu.Util
 {
@@ -77,12 +76,9 @@ namespace Tvsu.Util
         /// </summary>
         public static void KillSplash()
         {
-            if (ProcessRunningUtil.IsProcessRunning(SPLASH_PROCESS))
+            foreach (System.Diagnostics.Process process in System.Diagnostics.Process.GetProcessesByName(SPLASH_PROCESS))
             {
-                foreach (System.Diagnostics.Process process in System.Diagnostics.Process.GetProcessesByName(SPLASH_PROCESS))
-                {
-                    process.Kill();
-                }
+                process.Kill();
             }
         }
 
