@@ -35,7 +35,10 @@ namespace Tvsukernel.CustomControls
                 TextWrapping = TextWrapping.Wrap,
                 Margin = new Thickness(4, 0, 8, 0)
             });
-            AddLink(row, "README_TEXT", events[0]);
+            if (!string.IsNullOrEmpty(update.Package.Readme))
+            {
+                AddLink(row, "README_TEXT", events[0]);
+            }
             if (!string.IsNullOrEmpty(update.Package.License))
             {
                 AddLink(row, "LICENSE_TEXT", events[1]);

@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Interop;
 using Tvsukernel.CustomControls;
 using Tvsukernel.Logic;
 
@@ -25,6 +26,7 @@ namespace Tvsukernel.FlowScreens
             InitializeComponent();
             Instance = this;
             Title = ResourceManager.ProductName;
+            new WindowInteropHelper(this).EnsureHandle();
         }
 
         public static MainFrame Instance { get; private set; }

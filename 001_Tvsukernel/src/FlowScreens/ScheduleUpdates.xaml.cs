@@ -20,6 +20,7 @@ namespace Tvsukernel.FlowScreens
         public ScheduleUpdates(SchedulerInfo info)
         {
             InitializeComponent();
+            tp_time.TimeChanged += OnChange;
             tb_title.Text = ResourceManager.GetString("SCHEDULE_HEADING_TEXT");
             cb_enabled.Content = ResourceManager.GetString("SCHEDULE_ENABLED_TEXT");
             tb_day.Text = ResourceManager.GetString("SCHEDULE_DAY_TEXT");

@@ -19,6 +19,7 @@ namespace Tvsukernel.Logic
             Messages = new Messages();
             CurrentScreen = ScreenNames.WELCOME;
             PickListUpdates = sdk.GetUpdatesByStatus(UpdateStatus.READYTOINSTALL);
+            InstallationSummary = new ResultsInfo(0, null, 0, 0, 0, false);
             SessionDisplayUserInformation = DisplayUserInformation;
             SessionDisplayLicenseOnPickList = DisplayLicenseOnPickList;
             SessionDisplayLicenseOnSettings = DisplayLicenseOnSettings;
