@@ -62,15 +62,17 @@ namespace Tvsukernel.FlowScreens
 
         /// <summary>
         /// Maps an update status to its localised label. The labels are static and filled by the
-        /// last History constructed, so before any History exists they are null. Statuses other
-        /// than the three listed show the literal "Unknown", which is not localised.
+        /// last History constructed, so before any History exists they are null. An installed
+        /// co-requisite shows as installed. Statuses other than those listed show the literal
+        /// "Unknown", which is not localised.
         /// </summary>
         public static string ParseStatus(UpdateStatus status)
         {
             string statusstring = "Unknown";
             switch (status)
             {
-                case UpdateStatus.INSTALL_FINISHED: statusstring = installedtext; break;
+                case UpdateStatus.INSTALL_FINISHED:
+                case UpdateStatus.COREQUISITED: statusstring = installedtext; break;
                 case UpdateStatus.INSTALL_FAILED: statusstring = installfailedtext; break;
                 case UpdateStatus.DOWNLOAD_FAILED: statusstring = downloadfailedtext; break;
                 default: break;

@@ -64,6 +64,12 @@ namespace Tvsukernel.FlowScreens
 
             GUIModel model = controller.Model;
             UserControl screen;
+            // Back from a review of the deferred list shows the deferred list again.
+            ReviewUpdates review = CurrentControl as ReviewUpdates;
+            if (name == ScreenNames.PICK_LIST && review != null && review.Mode == PickList.PickListMode.DEFERRED)
+            {
+                name = ScreenNames.DEFERRED;
+            }
             if (name == ScreenNames.SEARCH_PROGRESS)
             {
                 screen = new SearchProgress(controller.ProgressThread);
@@ -109,10 +115,8 @@ namespace Tvsukernel.FlowScreens
             {
                 screen = new Welcome();
             }
-            if (name == ScreenNames.WELCOME || name == ScreenNames.RESULTS)
-            {
-                navigationPanel.IsEnabled = true;
-            }
+            // The navigation links are off while a search or an install runs.
+            navigationPanel.IsEnabled = name != ScreenNames.SEARCH_PROGRESS && name != ScreenNames.INSTALL_PROGRESS;
 
             tb_screen.Text = ResourceManager.GetString(name);
             CurrentControl = screen;
@@ -144,7 +148,7 @@ namespace Tvsukernel.FlowScreens
         }
 
         /// <summary>
-        /// Disables the navigation panel until the next Welcome or Results screen.
+        /// Disables the navigation panel until the next screen that is not a progress screen.
         /// </summary>
         public void SetPauseAndResumeMode()
         {

@@ -21,7 +21,7 @@ namespace Tvsukernel.FlowScreens
             InitializeComponent();
             Mode = mode;
             tb_title.Text = ResourceManager.GetString(mode == PickListMode.NORMAL ? "PICK_LIST_HEADING_TEXT" : "DEFERRED_HEADING_TEXT");
-            foreach (Update update in updates ?? new Update[0])
+            foreach (Update update in (updates ?? new Update[0]).Where(u => u.Status != UpdateStatus.HIDDEN))
             {
                 UpdatePanel panel = new UpdatePanel(update, events, true);
                 panel.HideLink.Click += (sender, e) => RemoveHidden(panel, e);

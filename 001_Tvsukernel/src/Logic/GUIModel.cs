@@ -8,7 +8,8 @@ namespace Tvsukernel.Logic
 {
     /// <summary>
     /// What the screens show and what the user chose. The persistent choices are the settings
-    /// of EnvironmentManager; each Session one starts as its persistent value.
+    /// of EnvironmentManager; each Session one starts as its persistent value, and setting a
+    /// license notice's persistent value also sets its Session one.
     /// </summary>
     public class GUIModel
     {
@@ -60,13 +61,13 @@ namespace Tvsukernel.Logic
         public bool DisplayLicenseOnPickList
         {
             get { return environment.DisplayLicenseOnPickList; }
-            set { environment.DisplayLicenseOnPickList = value; }
+            set { environment.DisplayLicenseOnPickList = SessionDisplayLicenseOnPickList = value; }
         }
 
         public bool DisplayLicenseOnSettings
         {
             get { return environment.DisplayLicenseOnSettings; }
-            set { environment.DisplayLicenseOnSettings = value; }
+            set { environment.DisplayLicenseOnSettings = SessionDisplayLicenseOnSettings = value; }
         }
 
         public SchedulerInfo SchedulerInfo

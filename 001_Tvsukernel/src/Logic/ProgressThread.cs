@@ -76,11 +76,12 @@ namespace Tvsukernel.Logic
             lock (sync)
             {
                 stopped = true;
-                stopReason = reason;
+                // Once an EXIT stop was asked for, a later CANCEL does not undo it.
+                stopReason = stopReason == "EXIT" ? stopReason : reason;
                 Monitor.PulseAll(sync);
                 if (critical)
                 {
-                    exitAfterCriticalProcess = reason == "EXIT";
+                    exitAfterCriticalProcess |= reason == "EXIT";
                     return ThreadStatus.CriticalProcess;
                 }
                 if (reason == "EXIT")
@@ -92,7 +93,7 @@ namespace Tvsukernel.Logic
         }
 
         /// <summary>
-        /// Pauses or continues the install between updates.
+        /// Pauses or continues the install between updates and before Results.
         /// </summary>
         /// <returns>False when it already was in that state.</returns>
         public bool Pause(bool pause)
@@ -243,6 +244,14 @@ namespace Tvsukernel.Logic
                 }
             }
 
+            // A pause that came during the last update holds before Results.
+            lock (sync)
+            {
+                while (paused && !stopped)
+                {
+                    Monitor.Wait(sync);
+                }
+            }
             if (stopped && stopReason == "EXIT")
             {
                 if (exitAfterCriticalProcess)

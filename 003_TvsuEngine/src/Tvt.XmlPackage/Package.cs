@@ -71,8 +71,13 @@ namespace Tvt.XmlPackage
         public RebootType Type { get; set; }
     }
 
+    /// <summary>
+    /// REBOOT_ALWAYS and REBOOT_REQUIRED: the installer restarts the machine itself, so the user
+    /// is asked before the install. REBOOT_SUGGESTED: the install needs a restart that the
+    /// installer leaves to Tvsu, which asks for it after the install.
+    /// </summary>
     public enum RebootType
     {
-        REBOOT_ALWAYS, REBOOT_REQUIRED
+        REBOOT_ALWAYS, REBOOT_REQUIRED, REBOOT_SUGGESTED
     }
 }
