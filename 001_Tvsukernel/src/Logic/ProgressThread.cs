@@ -183,16 +183,9 @@ namespace Tvsukernel.Logic
             foreach (Update update in install.Concat(defer))
             {
                 bool installing = install.Contains(update);
-                lock (sync)
+                if (HoldWhilePaused())
                 {
-                    while (paused && !stopped)
-                    {
-                        Monitor.Wait(sync);
-                    }
-                    if (stopped)
-                    {
-                        break;
-                    }
+                    break;
                 }
                 Report(ResourceManager.GetString(installing ? "INSTALLING_TEXT" : "DEFERRING_TEXT", new string[] { update.Title }),
                     done.Count * 100 / total);
@@ -245,13 +238,7 @@ namespace Tvsukernel.Logic
             }
 
             // A pause that came during the last update holds before Results.
-            lock (sync)
-            {
-                while (paused && !stopped)
-                {
-                    Monitor.Wait(sync);
-                }
-            }
+            HoldWhilePaused();
             if (stopped && stopReason == "EXIT")
             {
                 if (exitAfterCriticalProcess)
@@ -269,6 +256,22 @@ namespace Tvsukernel.Logic
             model.InstallationSummary = new ResultsInfo(installed, done.ToArray(), failed, deferred, model.HiddenUpdatesCount, rebootNeeded);
             OnScreen(controller.ShowResults);
             controller.ShowRebootMessage();
+        }
+
+        /// <summary>
+        /// Waits while the install is paused and not stopped.
+        /// </summary>
+        /// <returns>True when it was stopped.</returns>
+        private bool HoldWhilePaused()
+        {
+            lock (sync)
+            {
+                while (paused && !stopped)
+                {
+                    Monitor.Wait(sync);
+                }
+                return stopped;
+            }
         }
 
         private void SavePending()
