@@ -13,6 +13,7 @@ using Tvsu.Service.Client;
 using Tvsu.Service.Client.CommandExecutor;
 using System.ServiceProcess;
 using System.Security.Cryptography.X509Certificates;
+using System.Runtime.InteropServices;
 
 namespace Tvsu.Service.Client
 {
@@ -316,8 +317,10 @@ namespace Tvsu.Service.Client
 
         private static void WaitForService()
         {
-            System.ServiceProcess.ServiceController sc = new System.ServiceProcess.ServiceController("SUService", ".");
-            sc.WaitForStatus(ServiceControllerStatus.Running, new System.TimeSpan(0, 5, 0));
+            using (System.ServiceProcess.ServiceController sc = new System.ServiceProcess.ServiceController("SUService", "."))
+            {
+                sc.WaitForStatus(ServiceControllerStatus.Running, new System.TimeSpan(0, 5, 0));
+            }
         }
 
         private static string ReadRegKey(string KeyName)
@@ -326,13 +329,14 @@ namespace Tvsu.Service.Client
             try
             {
                 RegistryKey localmachine = Registry.LocalMachine;
-                RegistryKey startup = localmachine.OpenSubKey(CommandLauncher.subKey);
-
-                if (startup == null)
+                using (RegistryKey startup = localmachine.OpenSubKey(CommandLauncher.subKey))
                 {
-                    return returns;
+                    if (startup == null)
+                    {
+                        return returns;
+                    }
+                    returns = startup.GetValue(KeyName).ToString();
                 }
-                returns = startup.GetValue(KeyName).ToString();
                 ServiceLogger.Instance.Info("Reading registry " + KeyName);
             }
             catch (Exception exc)
@@ -352,20 +356,22 @@ namespace Tvsu.Service.Client
             try
             {
 
-                Process p = new Process();
-                ProcessStartInfo startInfo = new ProcessStartInfo(cmd, args);
-                startInfo.WindowStyle = ProcessWindowStyle.Hidden;
-
-                p.StartInfo = startInfo;
-                p.Start();
-
-                while (!p.HasExited)
+                using (Process p = new Process())
                 {
-                    p.WaitForExit();
-                }
-                exitCode = p.ExitCode;
+                    ProcessStartInfo startInfo = new ProcessStartInfo(cmd, args);
+                    startInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
-                p.Close();
+                    p.StartInfo = startInfo;
+                    p.Start();
+
+                    while (!p.HasExited)
+                    {
+                        p.WaitForExit();
+                    }
+                    exitCode = p.ExitCode;
+
+                    p.Close();
+                }
                 ServiceLogger.Instance.Info("service install return code:" + exitCode);
 
 
@@ -385,10 +391,10 @@ namespace Tvsu.Service.Client
             int myPID = Process.GetCurrentProcess().Id;
             try
             {
-                ManagementObjectSearcher mgmtSearcher = new ManagementObjectSearcher("Select * from win32_process where handle=" + myPID);
+                using (ManagementObjectSearcher mgmtSearcher = new ManagementObjectSearcher("Select * from win32_process where handle=" + myPID))
                 if (mgmtSearcher != null)
                 {
-                    ManagementObjectCollection processCollection = mgmtSearcher.Get();
+                    using (ManagementObjectCollection processCollection = mgmtSearcher.Get())
                     if (processCollection != null)
                     {
                         foreach (ManagementObject mgmtObject in processCollection)
@@ -429,7 +435,8 @@ namespace Tvsu.Service.Client
                     try
                     {
                         cert = X509Certificate.CreateFromSignedFile(parentModuleFile);
-                        if (cert.Subject.Contains("CN=\"Evritra Information Products (Shenzhen) Co.,Ltd\"") && IsCertificateChainValid(new X509Certificate2(cert)))
+                        if (cert.Subject.Contains("CN=\"Evritra Information Products (Shenzhen) Co.,Ltd\"") && IsCertificateChainValid(new X509Certificate2(cert))
+                            && IsFileSignatureValid(parentModuleFile))
                         {
                             digitalSignatureChecked = true;
                         }
@@ -465,6 +472,65 @@ namespace Tvsu.Service.Client
                 | X509VerificationFlags.IgnoreCtlSignerRevocationUnknown;
             return chain.Build(certificate);
         }
+
+        /// <summary>
+        /// Verifies the file's Authenticode signature against the file's contents, so a copied
+        /// signature block on a changed file is refused.
+        /// </summary>
+        private static bool IsFileSignatureValid(string file)
+        {
+            WinTrustFileInfo fileInfo = new WinTrustFileInfo();
+            fileInfo.cbStruct = Marshal.SizeOf(typeof(WinTrustFileInfo));
+            fileInfo.pcwszFilePath = file;
+            WinTrustData data = new WinTrustData();
+            data.cbStruct = Marshal.SizeOf(typeof(WinTrustData));
+            data.dwUIChoice = WTD_UI_NONE;
+            data.dwUnionChoice = WTD_CHOICE_FILE;
+            data.pFile = Marshal.AllocHGlobal(fileInfo.cbStruct);
+            try
+            {
+                Marshal.StructureToPtr(fileInfo, data.pFile, false);
+                return WinVerifyTrust(IntPtr.Zero, WINTRUST_ACTION_GENERIC_VERIFY_V2, ref data) == 0;
+            }
+            finally
+            {
+                Marshal.DestroyStructure(data.pFile, typeof(WinTrustFileInfo));
+                Marshal.FreeHGlobal(data.pFile);
+            }
+        }
+
+        private const int WTD_UI_NONE = 2;
+        private const int WTD_CHOICE_FILE = 1;
+        private static readonly Guid WINTRUST_ACTION_GENERIC_VERIFY_V2 = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE");
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private struct WinTrustFileInfo
+        {
+            public int cbStruct;
+            public string pcwszFilePath;
+            public IntPtr hFile;
+            public IntPtr pgKnownSubject;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WinTrustData
+        {
+            public int cbStruct;
+            public IntPtr pPolicyCallbackData;
+            public IntPtr pSIPClientData;
+            public int dwUIChoice;
+            public int fdwRevocationChecks;
+            public int dwUnionChoice;
+            public IntPtr pFile;
+            public int dwStateAction;
+            public IntPtr hWVTStateData;
+            public IntPtr pwszURLReference;
+            public int dwProvFlags;
+            public int dwUIContext;
+        }
+
+        [DllImport("wintrust.dll", CharSet = CharSet.Unicode)]
+        private static extern int WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid pgActionID, ref WinTrustData pWVTData);
 
     }
 }
