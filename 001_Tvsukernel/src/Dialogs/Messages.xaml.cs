@@ -130,20 +130,20 @@ namespace Tvsukernel.Dialogs
 
         /// <summary>
         /// sets the user choice to DoNotShow if the checkbox is checked, otherwise to Accept
-        /// for question, license and install-now dialogs.
+        /// for question, license, retry and install-now dialogs.
         /// </summary>
         /// <param name="sender">Object which called this event</param>
         /// <param name="args">Arguments of this event</param>
         private void UserAccepted(object sender, EventArgs args)
         {
-            // A checked box returns DONOTSHOW whatever the type. Without it, only QUESTION,
-            // LICENSE and INSTALLNOW turn OK into ACCEPT. For ERROR, WARNING, INFORMATION and
-            // RETRY, the choice stays CANCEL.
+            // A checked box returns DONOTSHOW whatever the type. Without it, QUESTION, LICENSE,
+            // RETRY and INSTALLNOW turn OK into ACCEPT. For ERROR, WARNING and INFORMATION, the
+            // choice stays CANCEL.
             if (cb_acceptAlways.IsChecked == true && cb_acceptAlways.IsChecked != null)
             {
                 this.choice = MessageChoice.DONOTSHOW;
             }
-            else if(this.type.Equals(MessageType.QUESTION) || this.type.Equals(MessageType.LICENSE) || this.type.Equals(MessageType.INSTALLNOW))
+            else if(this.type.Equals(MessageType.QUESTION) || this.type.Equals(MessageType.LICENSE) || this.type.Equals(MessageType.RETRY) || this.type.Equals(MessageType.INSTALLNOW))
             {
                 this.choice = MessageChoice.ACCEPT;
             }

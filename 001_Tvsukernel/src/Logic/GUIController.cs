@@ -1284,8 +1284,8 @@ namespace Tvsukernel.Logic {
             try {
                     logger.Info("Displaying readme...");
                     // The link's parent is either an UpdatePanel on the pick list or a
-                    // ReviewUpdate on the review screen. Any failure while opening the readme is
-                    // ignored.
+                    // ReviewUpdate on the review screen. A failure while opening the readme is
+                    // logged and shown.
                     UserControl obj=(UserControl)((SUHyperLink)sender).MyParent;
                     Update update=null;
                     if(obj is UpdatePanel)
@@ -1299,7 +1299,8 @@ namespace Tvsukernel.Logic {
                     
                     LicenseNotice.ShowTextDialog(sdk.GetReadme(update), update.Title, LicenseType.Readme);
             }
-            catch (Exception) {
+            catch (Exception e) {
+                ShowErrorMessage(e);
             }
         }
 
