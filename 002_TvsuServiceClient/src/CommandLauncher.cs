@@ -9,7 +9,6 @@ using Tvsu.Service.Common.NamedPipes;
 using Tvsu.Service.Common.InterProcessComm;
 using Tvsu.Service.Common.Util;
 using Tvsu.Service.Common.CommandExecutor;
-using Tvsu.Service.Client;
 using Tvsu.Service.Client.CommandExecutor;
 using System.ServiceProcess;
 using System.Security.Cryptography.X509Certificates;
@@ -23,7 +22,7 @@ namespace Tvsu.Service.Client
         private const string subKey = "SOFTWARE\\Microsoft\\.NETFramework";
         private const string TVSU_SERVICE_FILE = "SUService.exe";
         private const string INSTALL_UTIL_FILE2_0 = "v2.0.50727\\installUtil.exe";
-        private const string INSTALL_UTIL_FILE3_0 = "v4.0.30319\\installUtil.exe";
+        private const string INSTALL_UTIL_FILE4_0 = "v4.0.30319\\installUtil.exe";
         private const string KEY_NAME = "InstallRoot";
         private const string INSTALL = "/i";
         private const string UNINSTALL = "/u";
@@ -31,7 +30,7 @@ namespace Tvsu.Service.Client
         private const string SERVICENAME = "suservice";
         private const string STOP = "stop";
         private const string DELETE = "delete";
-        private const string ServiceController = "sc.exe";
+        private const string SERVICE_CONTROLLER_FILE = "sc.exe";
         private const string DIR = "/directory";
         private const string ARGUMENTS = "/arguments";
         private const string INSTALL_TYPE = "/type";
@@ -85,23 +84,23 @@ namespace Tvsu.Service.Client
                 if (arg0.Equals(INSTALL))
                 {
                     installUtil = SearchForDotNetFramework();
-                    return FileExists(installUtil) == true ? InstallService(installUtil, TVSU_SERVICE_FILE) : -2;
+                    return FileExists(installUtil) ? InstallService(installUtil, TVSU_SERVICE_FILE) : -2;
                 }
                 else if (arg0.Equals(UNINSTALL))
                 {
                     if (!Tvsu.Service.Common.Util.Environment.IsWindowsVista)
                     {
                         installUtil = SearchForDotNetFramework();
-                        return FileExists(installUtil) == true ? InstallService(installUtil, (UNINSTALL + " " + TVSU_SERVICE_FILE)) : -2;
+                        return FileExists(installUtil) ? InstallService(installUtil, (UNINSTALL + " " + TVSU_SERVICE_FILE)) : -2;
                     }
                     else
                     {
                         // For Windows Vista we stop and delete the suservice service
                         try
                         {
-                            if (InstallService(ServiceController, (STOP + " " + SERVICENAME)) != int.MinValue)
+                            if (InstallService(SERVICE_CONTROLLER_FILE, (STOP + " " + SERVICENAME)) != int.MinValue)
                             {
-                                return InstallService(ServiceController, (DELETE + " " + SERVICENAME));
+                                return InstallService(SERVICE_CONTROLLER_FILE, (DELETE + " " + SERVICENAME));
                             }
                             else
                             {
@@ -142,10 +141,9 @@ namespace Tvsu.Service.Client
         private static string BuildCommandLine(string[] arguments)
         {
 
-            int i = 0;
             string command = "";
 
-            for (i = 0; i < arguments.Length; i++)
+            for (int i = 0; i < arguments.Length; i++)
             {
                 command += (arguments[i] + " ");
             }
@@ -167,7 +165,7 @@ namespace Tvsu.Service.Client
                 return installUtil;
             }
 
-            installUtil = ReadRegKey(KEY_NAME) + INSTALL_UTIL_FILE3_0;
+            installUtil = ReadRegKey(KEY_NAME) + INSTALL_UTIL_FILE4_0;
             if (FileExists(installUtil))
             {
                 return installUtil;
@@ -200,7 +198,7 @@ namespace Tvsu.Service.Client
 
                     WaitForService();
 
-                    CreateCommandlauncherMutex(command);
+                    CreateCommandLauncherMutex(command);
 
                     command = command.Remove(command.LastIndexOf(" "), 11);
 
@@ -216,7 +214,7 @@ namespace Tvsu.Service.Client
                 {
                     if (pipe != null)
                     {
-                        ((IDisposable)pipe).Dispose();
+                        pipe.Dispose();
                     }
                     ServiceLogger.Instance.Severe("Error executing command(VistaAdmin-after a call to suservice): ", exc);
                 }
@@ -227,7 +225,7 @@ namespace Tvsu.Service.Client
             }
             // User isn't an administrator or called us with command SU to open help:
             // we'll forward the request to the local service
-            else if (!Tvsu.Service.Common.Util.Environment.IsAdministrator || command.Contains(("SystemUpdateHelp.chm")))
+            else if (!Tvsu.Service.Common.Util.Environment.IsAdministrator || command.Contains("SystemUpdateHelp.chm"))
             {
                 ServiceLogger.Instance.Info("The current user is a limited user, the request will be handled by suservice -System context-");
                 IInterProcessConnection pipe = null;
@@ -235,7 +233,7 @@ namespace Tvsu.Service.Client
                 {
                     WaitForService();
 
-                    CreateCommandlauncherMutex(command);
+                    CreateCommandLauncherMutex(command);
 
                     pipe = new ClientPipeConnection("SUPipeServer", ".");
                     pipe.Connect();
@@ -249,7 +247,7 @@ namespace Tvsu.Service.Client
                 {
                     if (pipe != null)
                     {
-                        ((IDisposable)pipe).Dispose();
+                        pipe.Dispose();
                     }
                     ServiceLogger.Instance.Severe("Error executing command(Limited user-after a call to suservice): ", exc);
                 }
@@ -277,7 +275,7 @@ namespace Tvsu.Service.Client
             return exitCode;
         }
 
-        private static void CreateCommandlauncherMutex(string cmd)
+        private static void CreateCommandLauncherMutex(string cmd)
         {
             if (cmd.IndexOf("uacsdk.exe") != -1)
             {
@@ -286,16 +284,16 @@ namespace Tvsu.Service.Client
             }
             try
             {
-                bool fNeedWait = false;
-                commandLauncherMutex = new Mutex(true, "TvsuCommandLauncher", out fNeedWait);
-                if (!fNeedWait)
+                bool createdNew;
+                commandLauncherMutex = new Mutex(true, "TvsuCommandLauncher", out createdNew);
+                if (!createdNew)
                 {
                     commandLauncherMutex.WaitOne();
                 }
             }
             catch (Exception exc)
             {
-                ServiceLogger.Instance.Severe("CreateCommandlauncherMutex exception:" + exc.Message);
+                ServiceLogger.Instance.Severe("CreateCommandLauncherMutex exception:" + exc.Message);
             }
         }
 
@@ -317,31 +315,30 @@ namespace Tvsu.Service.Client
 
         private static void WaitForService()
         {
-            using (System.ServiceProcess.ServiceController sc = new System.ServiceProcess.ServiceController("SUService", "."))
+            using (ServiceController sc = new ServiceController("SUService", "."))
             {
-                sc.WaitForStatus(ServiceControllerStatus.Running, new System.TimeSpan(0, 5, 0));
+                sc.WaitForStatus(ServiceControllerStatus.Running, new TimeSpan(0, 5, 0));
             }
         }
 
-        private static string ReadRegKey(string KeyName)
+        private static string ReadRegKey(string keyName)
         {
             string returns = "";
             try
             {
-                RegistryKey localmachine = Registry.LocalMachine;
-                using (RegistryKey startup = localmachine.OpenSubKey(CommandLauncher.subKey))
+                using (RegistryKey frameworkKey = Registry.LocalMachine.OpenSubKey(subKey))
                 {
-                    if (startup == null)
+                    if (frameworkKey == null)
                     {
                         return returns;
                     }
-                    returns = startup.GetValue(KeyName).ToString();
+                    returns = frameworkKey.GetValue(keyName).ToString();
                 }
-                ServiceLogger.Instance.Info("Reading registry " + KeyName);
+                ServiceLogger.Instance.Info("Reading registry " + keyName);
             }
             catch (Exception exc)
             {
-                ServiceLogger.Instance.Severe("Error reading registry key: " + KeyName, exc);
+                ServiceLogger.Instance.Severe("Error reading registry key: " + keyName, exc);
             }
             return returns;
         }
