@@ -58,7 +58,7 @@ namespace Tvsukernel.Logic {
         private TvsuLogger logger = TvsuLogger.Instance;
 
         /// <summary>
-        /// The Suse instance.
+        /// The SuSdk instance.
         /// </summary>
         private SuSdk sdk;
 
@@ -211,7 +211,7 @@ namespace Tvsukernel.Logic {
         private LicenseType licenseType;
 
         /// <summary>
-        /// Indicates that the current screen is NOT Pick List
+        /// Indicates that the current screen is a progress screen (search or install)
         /// </summary>
         private bool isprogressscreen;
 
@@ -239,7 +239,7 @@ namespace Tvsukernel.Logic {
         /// <summary>
         /// Creates a GUIController object
         /// </summary>
-        /// <param name="s">The Suse instance</param>
+        /// <param name="s">The SuSdk instance</param>
         /// <param name="mo">The GUIModel instance</param>
         public GUIController(SuSdk s, GUIModel mo) {
             logger.Fine("Creating GUIController...");
@@ -637,9 +637,8 @@ namespace Tvsukernel.Logic {
                     // A paused thread is asked about first. If the user declines to cancel, the
                     // thread is resumed before Stop is called. pausing is cleared either way.
                     if (this.pausing) {
-                        bool cancel = false;
                         this.pausing = false;
-                        cancel = CancelPausedInstallation();
+                        bool cancel = CancelPausedInstallation();
                         if (!cancel) {
                             this.progressthread.Pause(false);
                         }
@@ -1115,10 +1114,9 @@ namespace Tvsukernel.Logic {
         private void ShowDeferred(object sender, EventArgs args) {
             logger.Info("Displaying the Deferred Updates screen...");
             sdk.ReloadUpdateData();
-            Update[] hidden = sdk.GetUpdatesByStatus(UpdateStatus.DEFER);
-            // Deferred updates are run through LoadCoreqsProcessor before display. The result is
-            // cast back to Update[].
-            model.DeferredUpdates = (Update[])new LoadCoreqsProcessor().ProcessUpdates(hidden);
+            Update[] deferred = sdk.GetUpdatesByStatus(UpdateStatus.DEFER);
+            // Deferred updates are run through LoadCoreqsProcessor before display.
+            model.DeferredUpdates = new LoadCoreqsProcessor().ProcessUpdates(deferred);
             SetScreen(ScreenNames.DEFERRED, picklistevents);
         }
 
@@ -1250,7 +1248,7 @@ namespace Tvsukernel.Logic {
         }
 
         /// <summary>
-        /// Handles the Clicn event on the CancelPickList button
+        /// Handles the Click event on the CancelPickList button
         /// </summary>
         private void CancelPickList(object sender, EventArgs args) {
             logger.Info("Canceling Pick List...");
@@ -1286,7 +1284,7 @@ namespace Tvsukernel.Logic {
                     // The link's parent is either an UpdatePanel on the pick list or a
                     // ReviewUpdate on the review screen. A failure while opening the readme is
                     // logged and shown.
-                    UserControl obj=(UserControl)((SUHyperLink)sender).MyParent;
+                    UserControl obj=((SUHyperLink)sender).MyParent;
                     Update update=null;
                     if(obj is UpdatePanel)
                     {
@@ -1310,7 +1308,7 @@ namespace Tvsukernel.Logic {
         private void ShowLicense(object sender, EventArgs args)
         {
                 logger.Info("Displaying license...");
-                UserControl obj = (UserControl)((SUHyperLink)sender).MyParent;
+                UserControl obj = ((SUHyperLink)sender).MyParent;
                 Update update;
                 if (obj is UpdatePanel)
                 {
@@ -1405,9 +1403,9 @@ namespace Tvsukernel.Logic {
                 return;
             }
 
-            logger.Info("**About to Install " + (handling.InstallDetails.Length).ToString()
+            logger.Info("**About to Install " + handling.InstallDetails.Length.ToString()
                 + " updates.\n" +
-                "**About to Defer " + (handling.DeferDetails.Length).ToString() + " updates.");
+                "**About to Defer " + handling.DeferDetails.Length.ToString() + " updates.");
 
             // Flag that the packages were aceepted by the user who is planning to Install them
             EnvironmentManager.PackageFromUser = true;
@@ -1463,9 +1461,8 @@ namespace Tvsukernel.Logic {
                 // Same pause handling as in AskBeforeClosing. A paused thread is resumed if the
                 // user declines the second prompt, and it is stopped either way.
                 if (this.pausing) {
-                    bool cancel = false;
                     this.pausing = false;
-                    cancel = CancelPausedInstallation();
+                    bool cancel = CancelPausedInstallation();
                     if (!cancel)
                     {
                         this.progressthread.Pause(false);
@@ -1621,26 +1618,26 @@ namespace Tvsukernel.Logic {
                 args = "deleteone";
             }
             // Get program files Directory where SU resides
-            string fileAt = Tvsu.Environment.EnvironmentManager.InstallDirectory;
+            string fileAt = EnvironmentManager.InstallDirectory;
             // Strip any trailing \ character from the install path if it exists
             if (fileAt.EndsWith("\\")) {
                 // Without this, a trailing backslash would produce a doubled separator before
                 // susetsched.exe.
                 fileAt = fileAt.Substring(0, fileAt.Length - 1);
             }
-            System.Diagnostics.Process sus = new System.Diagnostics.Process();
-            System.Diagnostics.ProcessStartInfo SUStartInfo = new System.Diagnostics.ProcessStartInfo();
-            SUStartInfo.FileName = fileAt + "\\susetsched.exe";
-            SUStartInfo.Arguments = args;
-            SUStartInfo.CreateNoWindow = true;
-            sus.StartInfo = SUStartInfo;
-            sus.Start();
+            System.Diagnostics.Process scheduler = new System.Diagnostics.Process();
+            System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo();
+            startInfo.FileName = fileAt + "\\susetsched.exe";
+            startInfo.Arguments = args;
+            startInfo.CreateNoWindow = true;
+            scheduler.StartInfo = startInfo;
+            scheduler.Start();
             // This waits on the calling (UI) thread until the scheduler helper exits, so the
             // settings are saved before returning to Welcome.
-            if (!sus.HasExited) {
-                sus.WaitForExit();
+            if (!scheduler.HasExited) {
+                scheduler.WaitForExit();
             }
-            sus.Close();
+            scheduler.Close();
         }
 
         /// <summary>
