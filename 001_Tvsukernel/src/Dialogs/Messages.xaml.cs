@@ -46,7 +46,7 @@ namespace Tvsukernel.Dialogs
 
         private MessageChoice Choice { get { return choice; } }
 
-        private Tvsu.Util.Log.TvsuLogger logger = Tvsu.Util.Log.TvsuLogger.Instance;
+        private TvsuLogger logger = TvsuLogger.Instance;
 
 
         /// <summary>
@@ -139,7 +139,7 @@ namespace Tvsukernel.Dialogs
             // A checked box returns DONOTSHOW whatever the type. Without it, QUESTION, LICENSE,
             // RETRY and INSTALLNOW turn OK into ACCEPT. For ERROR, WARNING and INFORMATION, the
             // choice stays CANCEL.
-            if (cb_acceptAlways.IsChecked == true && cb_acceptAlways.IsChecked != null)
+            if (cb_acceptAlways.IsChecked == true)
             {
                 this.choice = MessageChoice.DONOTSHOW;
             }
@@ -293,26 +293,26 @@ namespace Tvsukernel.Dialogs
                 {
                     if (line != null)
                     {
-                        // 10.5 matches the FontSize of tb_content, so the measured width is the
+                        // Measured at the FontSize of tb_content, so the measured width is the
                         // width actually rendered.
-                        if (ResourceManager.MeasureTextSize(line, 10.5).Width > size)
+                        if (ResourceManager.MeasureTextSize(line, this.tb_content.FontSize).Width > size)
                         {
-                            size = ResourceManager.MeasureTextSize(line, 10.5).Width;
+                            size = ResourceManager.MeasureTextSize(line, this.tb_content.FontSize).Width;
                         }
                     }
                 }
-                Regex test = new Regex("\n");
+                Regex newline = new Regex("\n");
                 //set the width of the middle column and the height of the content row
-                int AdditionalLines = test.Matches(tb_content.Text).Count - 1;
+                int additionalLines = newline.Matches(tb_content.Text).Count - 1;
                 
                 this.columnMiddle.Width = new GridLength(size);
-                this.RowContent.Height = new GridLength(35 + AdditionalLines * 20);
+                this.RowContent.Height = new GridLength(35 + additionalLines * 20);
             }
             else
             {
                 // A single line gets half its measured width, so it wraps onto about two lines
                 // inside the 35-unit row. For example, text measuring 400 gets a 200-wide column.
-                this.columnMiddle.Width = new GridLength(ResourceManager.MeasureTextSize(this.tb_content.Text, 10.5).Width/2);
+                this.columnMiddle.Width = new GridLength(ResourceManager.MeasureTextSize(this.tb_content.Text, this.tb_content.FontSize).Width/2);
             }
 
             if(this.btn_Cancel.Visibility != Visibility.Visible){

@@ -52,13 +52,13 @@ namespace Tvsukernel.Dialogs
 		private Choice choice 						= Choice.DONOTSEND;
 		public Choice  UserChoice { get {return choice;} }
 
-		private UserInformation(SystemProperties properties, string mh)		
+		private UserInformation(SystemProperties properties, string mastheadtitle)		
 		{
 			InitializeComponent();
-			AdjustComponent(properties,mh);
+			AdjustComponent(properties,mastheadtitle);
 		}
 		
-		private void AdjustComponent(SystemProperties properties, string mh)
+		private void AdjustComponent(SystemProperties properties, string mastheadtitle)
 		{	
 			logger.Fine("Adjusting User information screen...");
 			if (promptMTM)
@@ -79,12 +79,12 @@ namespace Tvsukernel.Dialogs
 		}
 
 
-		private void textBox1_Pasting(object sender, DataObjectPastingEventArgs e)
+		private void tbt_mtm_Pasting(object sender, DataObjectPastingEventArgs e)
 		{
 			if (e.DataObject.GetDataPresent(typeof(String))) 
 			{
 				String text = (String)e.DataObject.GetData(typeof(String));
-				if (!isNumbericOrChar(text))
+				if (!IsNumericOrChar(text))
 				{
 					e.CancelCommand();
 				}
@@ -97,7 +97,7 @@ namespace Tvsukernel.Dialogs
 		}
 		
 		
-		private void textBox1_PreviewKeyDown(object sender, KeyEventArgs e)
+		private void tbt_mtm_PreviewKeyDown(object sender, KeyEventArgs e)
 		{
 			// Space is blocked at key-down because it may not reach PreviewTextInput as text
 			// input.
@@ -107,9 +107,9 @@ namespace Tvsukernel.Dialogs
 			}
 		}
 		
-		private void textBox1_PreviewTextInput(object sender, TextCompositionEventArgs e)
+		private void tbt_mtm_PreviewTextInput(object sender, TextCompositionEventArgs e)
 		{
-			if (!isNumbericOrChar(e.Text))
+			if (!IsNumericOrChar(e.Text))
 			{
 				e.Handled = true;	// PreviewTextInput corresponds to "Key Press" not to "Key Down". It is "e.Handled" because it doesn't throw exception Text is not valid
 				return;
@@ -121,17 +121,17 @@ namespace Tvsukernel.Dialogs
 		/// A rule shared by typing and pasting: only letters and digits, 1 to 20 characters. A
 		/// paste of "AB 12" is rejected whole because of the space.
 		/// </summary>
-		public static bool isNumbericOrChar(string _string) 
+		public static bool IsNumericOrChar(string text) 
 		{
-			if(String.IsNullOrEmpty(_string))  
+			if(String.IsNullOrEmpty(text))  
 			{	
 				return false;
 			}
-			if(_string.Length > MAX_MTM_CHARACTERS)  
+			if(text.Length > MAX_MTM_CHARACTERS)  
 			{	
 				return false;
 			}
-			foreach (char c in _string)
+			foreach (char c in text)
 			{
 				if (!Char.IsDigit(c) && !Char.IsLetter(c))
 				{

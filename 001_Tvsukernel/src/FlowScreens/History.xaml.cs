@@ -188,8 +188,7 @@ namespace Tvsukernel.FlowScreens
             updateVersion = ud.Package.Version;
             // InstallDate is taken as a tick count, in 100-nanosecond units since 0001-01-01. For
             // example, 621355968000000000 gives 1970-01-01 00:00.
-            DateTime time = new DateTime(ud.InstallDate);
-            date = time;
+            date = new DateTime(ud.InstallDate);
             // The status is stored as display text, so sorting the Status column orders by the
             // localised label, not by the enum value.
             status = History.ParseStatus(ud.Status);
